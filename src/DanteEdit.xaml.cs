@@ -14,7 +14,6 @@ using System.Windows.Threading;
 using GalnoTor;
 using LorlaRix;
 
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using MahApps.Metro.IconPacks;
 

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using Newtonsoft.Json;
 using GalnoTor;
-using MahApps.Metro;
 
 namespace GarroTro
 {

@@ -18,7 +18,6 @@ using System.Windows.Input;
 using MahApps.Metro.IconPacks;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using MahApps.Metro.Controls.Dialogs;
 
 namespace GarroTro
 {

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using LorlaRix;
-using ELRIVELRouter;
 
 namespace GarroTro
 {

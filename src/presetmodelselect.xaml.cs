@@ -7,8 +7,6 @@ using System.Windows.Media;
 
 
 using LorlaRix;
-using ELRIVELRouter;
-using ELRIVELDevice;
 using MahApps.Metro.Controls;
 
 namespace GarroTro

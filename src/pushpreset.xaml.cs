@@ -6,14 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using ELRIVELDevice;
 using GalnoTor;
 using ELRIVELLogger;
 using LorlaRix;
-using ELRIVELRouter;
 
 
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 
 namespace GarroTro

@@ -1,4 +1,3 @@
-using MahApps.Metro.IconPacks.FontAwesome;
 using Newtonsoft.Json;
 using ELRIVEL_Net_Controller;
 using GalnoTor;
@@ -18,12 +17,14 @@ namespace GarroTro
 {
     public partial class SettingsForm : UserControl
     {
+        public static SettingsForm UniqueInstance;
         public NetworkInterface[] nics;
         public MainWindow _m;
 
         public SettingsForm(MainWindow m)
         {
             InitializeComponent();
+            UniqueInstance = this;
             _m = m;
             getNics();
             string s;
