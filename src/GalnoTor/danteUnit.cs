@@ -647,7 +647,7 @@ namespace GalnoTor
             string p = "";
             for(int i = 0; i <_channelsphantom; i++)
             {
-                p = response.Substring(3 + (  i  * 3), 1);
+                p = response.Substring(4 + (  i  * 3), 1);
                 switch (i)
                 {
                     case 0:
@@ -694,7 +694,7 @@ namespace GalnoTor
         if(command == "GP")
         {
             string chan = response.Substring(2, 1);
-            string val =(Convert.ToUInt16( response.Substring(2, 1))+1) + "";
+            string val =Convert.ToUInt16( response.Substring(2, 1)) + "";
             this._p1 = val;
             this._p2 = val;
             this._p3 = val;
@@ -865,9 +865,7 @@ namespace GalnoTor
                 {
                         try
                         {
-                            c.client.ExclusiveAddressUse = false;
                             c.client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                            c.client.ExclusiveAddressUse = false;
                             c.client.Send(statusPacket, statusPacket.Length,  new IPEndPoint(IPAddress.Parse(this.IpAddress), 4440));
                         }
                         catch(Exception e)
@@ -895,9 +893,7 @@ namespace GalnoTor
             byte[] packet = StringToByteArray("271c0010004a30000000000100010000");
             try
             {
-                c.client.ExclusiveAddressUse = false;
                 c.client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                c.client.ExclusiveAddressUse = false;
                 c.client.SendAsync(packet, packet.Length,  new IPEndPoint(IPAddress.Parse(this.IpAddress), 4440));
             }
             catch(Exception e)
@@ -919,9 +915,7 @@ namespace GalnoTor
             byte[] packet = StringToByteArray("271c0010026d20000000000100010000");
             try
             {
-                c.client.ExclusiveAddressUse = false;
                 c.client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                c.client.ExclusiveAddressUse = false;
                 c.client.Send(packet, packet.Length,  new IPEndPoint(IPAddress.Parse(this.IpAddress), 4440));
             }
             catch(Exception e)

@@ -646,8 +646,8 @@ namespace LorlaRix
         }
 
         /// <summary>
-        /// Upserts a device preset in a site database. The existence check matches any name that
-        /// starts with the given name. The update then matches the name exactly.
+        /// Upserts a device preset in a site database. The existence check matches the name with
+        /// LIKE. The update then matches the name exactly.
         /// </summary>
         public static void SavePreset(string filename, String name, string Model, string mac, String presetData)
         {
@@ -662,10 +662,9 @@ namespace LorlaRix
             {
                 m_dbConnection.Open();
                 SQLiteCommand c = new SQLiteCommand(@"select count(name) from rnetPresets where name like @name and unittype=@model", m_dbConnection);
-                // Appending "%" turns the name into a prefix pattern. For example, "Vocal" matches
-                // "Vocal" and also "Vocal 2". Any "%" or "_" inside the name also acts as a
-                // wildcard.
-                c.Parameters.AddWithValue("@name", name + "%");
+                // The name is matched as given, so saving "Vocal" does not count "Vocal 2". Any "%"
+                // or "_" inside the name still acts as a wildcard.
+                c.Parameters.AddWithValue("@name", name);
                 c.Parameters.AddWithValue("@model", Model);
                 SQLiteDataReader r = c.ExecuteReader();
                 string count = "0";
@@ -811,7 +810,7 @@ namespace LorlaRix
         }
 
         /// <summary>
-        /// Upserts a library preset in the configuration database, with the same prefix-count and
+        /// Upserts a library preset in the configuration database, with the same LIKE count and
         /// exact-update matching as SavePreset.
         /// </summary>
         public static void SaveLibraryPreset(String name, string Model, string mac, String presetData)
@@ -824,7 +823,7 @@ namespace LorlaRix
             {
                 m_dbConnection.Open();
                 SQLiteCommand c = new SQLiteCommand(@"select count(name) from rnetPresets where name like @name and unittype=@model", m_dbConnection);
-                c.Parameters.AddWithValue("@name", name + "%");
+                c.Parameters.AddWithValue("@name", name);
                 c.Parameters.AddWithValue("@model", Model);
                 SQLiteDataReader r = c.ExecuteReader();
                 string count = "0";
