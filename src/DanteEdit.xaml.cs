@@ -46,6 +46,8 @@ namespace GarroTro {
          // values. It is never detached in the shown code, so the unit holds a reference to this
          // window after it closes.
          ThisUnit.deviceUpdated += URHandler;
+         ThisUnit.RequestTransmitters();
+         ThisUnit.RequestRecievers();
          Console.WriteLine($"myUnit.name: {myUnit.Name} by {myUnit.mfr2}");
          // Listen must run after InitializeComponent, because its callback touches the named
          // controls.
@@ -62,30 +64,33 @@ namespace GarroTro {
       #region "Util"
 
       /// <summary>
-      /// Device updates can be raised from a background thread. The receiver list is rebuilt on its
-      /// own dispatcher, synchronously when called from elsewhere. Any exception from the rebuild
-      /// is swallowed and only logged.
+      /// Device updates can be raised from a background thread. The receiver and transmitter lists
+      /// are rebuilt on their own dispatcher, synchronously when called from elsewhere. Any
+      /// exception from the rebuild is swallowed and only logged.
       /// </summary>
       private void URHandler(object sender, DeviceUpdatedEventArgs e) {
          try {
             Dispatcher dispatcher = this.ReceiverList.Dispatcher;
             if (!dispatcher.CheckAccess()) {
                dispatcher.Invoke(new Action(UpdateReceivers));
+               dispatcher.Invoke(new Action(UpdateTransmitters));
             } else {
                UpdateReceivers();
+               UpdateTransmitters();
             }
          } catch (Exception) {
             Console.WriteLine("just as I figured...");
          }
       }
       /// <summary>
-      /// Rows are appended without clearing first, so each call adds another full set of
-      /// transmitter rows.
+      /// Rows are rebuilt from scratch on each update, so the list always mirrors
+      /// ThisUnit.transmitters.
       /// </summary>
       public void UpdateTransmitters() {
          if (ThisUnit.transmitters == null) {
             return;
          }
+         TransmitterList.Children.Clear();
          foreach (string tx in ThisUnit.transmitters) {
             ReceiverRow receiver = new ReceiverRow();
             receiver.ReceiverName.Content = tx;

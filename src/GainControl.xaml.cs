@@ -27,5 +27,17 @@ namespace GarroTro
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
         }
+
+        /// <summary>
+        /// Sends "SG", the channel, then the choice's index: gain 3 on channel "1" gives "SG12".
+        /// Nothing is sent while _p.disableUpdate is set.
+        /// </summary>
+        private void SetGain(object sender, SelectionChangedEventArgs e)
+        {
+            if (!_p.disableUpdate)
+            {
+                d.SendRNetCommand("SG" + chan + GainMode.SelectedIndex);
+            }
+        }
     }
 }

@@ -189,7 +189,7 @@ namespace GarroTro
 
         private void doImport(object sender, RoutedEventArgs e)
         {
-
+            FileOperations.DoImportUnits(_m);
         }
 
         private void HelpMe(object sender, RoutedEventArgs e)

@@ -57,6 +57,7 @@ namespace GarroTro
 
         private void LaunchEdit(object sender, RoutedEventArgs e)
         {
+            RenameMe(sender, e);
         }
 
         private void LaunchPush(object sender, RoutedEventArgs e)
@@ -77,14 +78,14 @@ namespace GarroTro
 
         /// <summary>
         /// Deletes by the displayed name and model from the current site file, then reloads the
-        /// list and every open danteEdit so none offers the removed preset.
+        /// list and every open UnitPresets so none offers the removed preset.
         /// </summary>
         private void DeleteMe(object sender, RoutedEventArgs e)
         {
             Datamanager.DeletePreset(_parent._m.userfile, presetName.Content.ToString(), presetModel.Content.ToString());
             _parent.LoadPresets("");
 
-            foreach (danteEdit p in Application.Current.Windows.OfType<danteEdit>())
+            foreach (UnitPresets p in Application.Current.Windows.OfType<UnitPresets>())
             {
                  p.loadAvailablePresets();
             }
@@ -99,7 +100,7 @@ namespace GarroTro
             Datamanager.DeleteLibraryPreset(presetName.Content.ToString(), presetModel.Content.ToString());
             _parent.LoadLibrary("");
 
-            foreach (danteEdit p in Application.Current.Windows.OfType<danteEdit>())
+            foreach (UnitPresets p in Application.Current.Windows.OfType<UnitPresets>())
             {
                 p.loadLibraryPresets();
             }

@@ -223,7 +223,7 @@ namespace GarroTro
             if (popup == null)
             {
 
-                HelpForm h = new HelpForm(new MainWindow(), "Batch Config");
+                HelpForm h = new HelpForm(null, "Batch Config");
                 h.Show();
             }
             else

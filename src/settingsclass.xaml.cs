@@ -137,8 +137,13 @@ namespace GarroTro
                         t.NicDown.Visibility = Visibility.Visible;
                     }
                     i += 1;
+                    t.MouseLeftButtonUp += select_nic;
                     NicsAvailable.Children.Add(t);
                 }
+            }
+            if (ListboxSelection >= 0)
+            {
+                ((NicRowItem)NicsAvailable.Children[ListboxSelection]).Background = Brushes.LightSeaGreen;
             }
 
         }
