@@ -194,7 +194,7 @@ namespace GarroTro
             // Unselected units are skipped and keep their status text unchanged.
             if (isSelected)
             {
-                ps._d.LoadPreset(_p.presetString);
+                ps.SendPreset(_p.presetString);
             }
 
             ms.Invoke(new Action(() =>
