@@ -11,7 +11,7 @@ namespace ELRIVELLogger
     /// </summary>
     public class TraceForm : Form
     {
-        private TextBox traceText = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill };
+        private TextBox traceText = new TextBox { Multiline = true, ReadOnly = true, MaxLength = 0, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill };
         private Timer flushTimer = new Timer { Interval = 500 };
         private StringBuilder pending = new StringBuilder();
 
