@@ -72,8 +72,7 @@ namespace GarroTro {
          try {
             Dispatcher dispatcher = this.ReceiverList.Dispatcher;
             if (!dispatcher.CheckAccess()) {
-               dispatcher.Invoke(new Action(UpdateReceivers));
-               dispatcher.Invoke(new Action(UpdateTransmitters));
+               dispatcher.Invoke(new Action(() => { UpdateReceivers(); UpdateTransmitters(); }));
             } else {
                UpdateReceivers();
                UpdateTransmitters();

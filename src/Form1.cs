@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using GalnoTor;
 using GarroTro;
-using LorlaRix;
 
 namespace ELRIVEL_Net_Controller
 {
@@ -47,8 +46,8 @@ namespace ELRIVEL_Net_Controller
             Controls.Add(top);
             logBox.Font = new Font(FontFamily.GenericMonospace, 9);
 
-            queryTimeout = Setting("Form1QueryTimeout", 900);
-            retryTimeout = Setting("Form1RetryTimeout", 2500);
+            queryTimeout = MainWindow.NumberSetting("Form1QueryTimeout", 900);
+            retryTimeout = MainWindow.NumberSetting("Form1RetryTimeout", 2500);
             listener = new mdnsListener("239.254.50.0", 9000, true, nic);
             listener.msgReceived += (s, e) =>
             {
@@ -61,12 +60,6 @@ namespace ELRIVEL_Net_Controller
             listener.startListen();
             retryTimer.Tick += (s, e) => Retry();
             retryTimer.Start();
-        }
-
-        private static int Setting(string name, int fallback)
-        {
-            int ms;
-            return int.TryParse(Datamanager.GetSystemSetting(name), out ms) ? ms : fallback;
         }
 
         protected override void OnLoad(EventArgs e)

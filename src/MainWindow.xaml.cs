@@ -81,10 +81,10 @@ namespace GarroTro
             mdns.Start();
             Discover();
 
-            pollTimer.Interval = TimeSpan.FromSeconds(SecondsSetting("ELRIVELPollFreq", 70));
+            pollTimer.Interval = TimeSpan.FromSeconds(NumberSetting("ELRIVELPollFreq", 70));
             pollTimer.Tick += (s, ev) => Poll();
             pollTimer.Start();
-            mdnsTimer.Interval = TimeSpan.FromSeconds(SecondsSetting("MdnsPollFreq", 65));
+            mdnsTimer.Interval = TimeSpan.FromSeconds(NumberSetting("MdnsPollFreq", 65));
             mdnsTimer.Tick += (s, ev) => Discover();
             mdnsTimer.Start();
 
@@ -104,10 +104,13 @@ namespace GarroTro
             mdns?.Stop();
         }
 
-        private static int SecondsSetting(string name, int fallback)
+        /// <summary>
+        /// A positive whole number kept as a system setting, or fallback when there is none.
+        /// </summary>
+        internal static int NumberSetting(string name, int fallback)
         {
-            int seconds;
-            return int.TryParse(Datamanager.GetSystemSetting(name), out seconds) && seconds > 0 ? seconds : fallback;
+            int number;
+            return int.TryParse(Datamanager.GetSystemSetting(name), out number) && number > 0 ? number : fallback;
         }
 
         #region Sites
