@@ -55,6 +55,8 @@ namespace GarroTro {
          loadDanteUnitSpecs();
          Title = ThisUnit.DeviceName() + " Unit Overview";
          editsubTitle.Content = infoButton.ToolTip.ToString();
+         rnetPollingEnabled.IsChecked = ThisUnit.enableRNetPolling > 0;
+         dantePollingEnabled.IsChecked = ThisUnit.enableDantePolling > 0;
          if (ThisUnit.isEzDevice) {
             loadAvailablePresets();
             loadLibraryPresets();
@@ -296,7 +298,7 @@ namespace GarroTro {
             atten2.channelname.Content = "Output 2";
          }
          // The four-output layout repeats the first two sliders and then adds two more. The
-         // controls start Hidden in the XAML, so outputs beyond what the unit reports stay hidden,
+         // controls start Collapsed in the XAML, so outputs beyond what the unit reports stay hidden,
          // and so does any count other than 2 or 4.
          if (ThisUnit._channelsout == 4 && ThisUnit.Model != "DD-RN31") {
             atten1.Visibility = Visibility.Visible;
@@ -659,11 +661,11 @@ namespace GarroTro {
       }
 
       private void switchPanel1(object sender, RoutedEventArgs e) {
-         // The three panels share one dock slot, so all are hidden first and then only the one
-         // named by the button's Tag is shown. An unknown Tag leaves every panel hidden.
-         this.statusPanel.Visibility = Visibility.Hidden;
-         this.settingsPanel.Visibility = Visibility.Hidden;
-         this.dantePanel.Visibility = Visibility.Hidden;
+         // The three panels share one dock slot, so all are collapsed first and then only the one
+         // named by the button's Tag is shown. An unknown Tag leaves every panel collapsed.
+         this.statusPanel.Visibility = Visibility.Collapsed;
+         this.settingsPanel.Visibility = Visibility.Collapsed;
+         this.dantePanel.Visibility = Visibility.Collapsed;
 
          string whatPanel = ((Button)sender).Tag.ToString();
 

@@ -129,14 +129,10 @@ namespace GarroTro
                 if (this.Name.ToUpper() == du.Name.Replace('-', '_').ToUpper())
                 {
                     
-                    // Configure and Unit Presets are only ever disabled here, never turned back
-                    // on. Once the menu has opened for a device that is not an Ez device, both
-                    // items stay disabled for the life of this control.
-                    if (!du.isEzDevice)
-                    {
-                        ELRIVELContext.IsEnabled = false;
-                        ELRIVELSettings.IsEnabled = false;
-                    }
+                    // Configure and Unit Presets follow the unit's RNet capability each time the
+                    // menu opens.
+                    ELRIVELContext.IsEnabled = du.isEzDevice;
+                    ELRIVELSettings.IsEnabled = du.isEzDevice;
                     if (du.isVisible)
                     {
                         hideLink.Header = "Hide From Display (This Session Only)";
@@ -159,7 +155,18 @@ namespace GarroTro
                 }));
                 // Deletion goes by the MAC shown in the label, not by name. Both the stored row
                 // and every dictionary entry with that MAC are removed, so duplicate entries that
-                // share a MAC all go.
+                // share a MAC all go. A tile with no MAC removes only its own unit, by name.
+                if (string.IsNullOrEmpty(this.mac.Content?.ToString()))
+                {
+                    foreach (KeyValuePair<String, danteUnit> entry in _m.danteUnits.ToList())
+                    {
+                        if (this.Name.ToUpper() == entry.Value.Name.Replace('-', '_').ToUpper() && _m.danteUnits.TryRemove(entry.Key, out danteUnit gone))
+                        {
+                            Datamanager.DeleteUnitByName(_m.userfile, gone.Name);
+                        }
+                    }
+                    return;
+                }
                 Datamanager.DeleteUnit(_m.userfile, this.mac.Content.ToString());
                 
                 // OrderBy builds a sorted copy before the loop runs. Because the loop walks that

@@ -922,6 +922,24 @@ namespace LorlaRix
         }
 
         /// <summary>
+        /// Deletes units by name, for a unit with no MAC. The comparison ignores case.
+        /// </summary>
+        public static void DeleteUnitByName(string filename, string name)
+        {
+            filename = CheckFileName(string.IsNullOrEmpty(filename) ? userfile : filename);
+            using (m_dbConnection = new SQLiteConnection("Data Source=" + dir + filename + ";Version=3;"))
+            {
+                m_dbConnection.Open();
+                SQLiteCommand command = new SQLiteCommand(@"delete from units where name=@name collate nocase;", m_dbConnection);
+                command.Parameters.AddWithValue("@name", name);
+                command.ExecuteNonQuery();
+                m_dbConnection.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+        }
+
+        /// <summary>
         /// Deletes a site preset with this exact name. The unit type is compared without regard to
         /// case.
         /// </summary>

@@ -103,7 +103,7 @@ namespace GarroTro.Tests
         }
 
         [Fact]
-        public void UnitsAreReadCountedAndDeletedByMac()
+        public void UnitsAreReadCountedAndDeletedByMacOrByName()
         {
             Datamanager.Initialize("unit site");
             InsertUnit("unit site", "amp-1", "00:1D:C1:00:00:01", "10.0.0.5", "1");
@@ -124,6 +124,11 @@ namespace GarroTro.Tests
 
             Datamanager.DeleteUnit("unit site", "00:1d:c1:00:00:01");
             Assert.Equal(new[] { "AMP-2" }, Datamanager.GetUnits("unit site").Keys);
+
+            InsertUnit("unit site", "RNET-10-0-0-7", "", "10.0.0.7", "1");
+            InsertUnit("unit site", "RNET-10-0-0-8", "", "10.0.0.8", "1");
+            Datamanager.DeleteUnitByName("unit site", "rnet-10-0-0-7");
+            Assert.Equal(new[] { "AMP-2", "RNET-10-0-0-8" }, Datamanager.GetUnits("unit site").Keys.OrderBy(k => k));
         }
 
         [Fact]
