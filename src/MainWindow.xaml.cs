@@ -75,10 +75,6 @@ namespace GarroTro
             }
             SitesAvailable.SelectedItem = SitesAvailable.Items.Cast<string>().FirstOrDefault(s => s.Equals("Default Site", StringComparison.OrdinalIgnoreCase));
 
-            mdns = new MulticastService(nics => nics.Where(n => n.Name == defaultNic));
-            discovery = new ServiceDiscovery(mdns);
-            mdns.AnswerReceived += MdnsAnswer;
-            mdns.Start();
             Discover();
 
             pollTimer.Interval = TimeSpan.FromSeconds(NumberSetting("ELRIVELPollFreq", 70));
@@ -181,6 +177,11 @@ namespace GarroTro
         public void startDanteEventListener()
         {
             danteListener = Restart(danteListener, "224.0.0.231", 8702, DanteMessage);
+            mdns?.Stop();
+            mdns = new MulticastService(nics => nics.Where(n => n.Name == defaultNic));
+            discovery = new ServiceDiscovery(mdns);
+            mdns.AnswerReceived += MdnsAnswer;
+            mdns.Start();
         }
 
         public void startDanteMessageListener()
