@@ -797,6 +797,7 @@ namespace GarroTro
                                     // TryAdd keeps the first unit for a given name; a later row
                                     // with the same name is not added to the dictionary, but it is
                                     // still passed to updateDisplay and RequestRNetState.
+                                    du.deviceUpdated += (s, ev) => _othercaller.RefreshAddToDisplay(ev.device);
                                     _othercaller.danteUnits.TryAdd(du.Name.ToUpper(), du);
                                     _othercaller.updateDisplay(du, null);
                                     du.RequestRNetState();

@@ -205,7 +205,8 @@ namespace GarroTro
 
         /// <summary>
         /// An RNet reply goes to the unit at the sender's address; an unknown address becomes a new
-        /// unit once its reply has been read.
+        /// unit once its reply has been read. A QC reply gives a unit with no model the model it
+        /// reports, and asks a unit that holds no state yet for it.
         /// </summary>
         private void RNetReply(object sender, GalnoTor.MessageEventArgs e)
         {
@@ -222,6 +223,14 @@ namespace GarroTro
                 if (msg.StartsWith("ACKQC"))
                 {
                     unit.Capabilities = msg;
+                    if (string.IsNullOrEmpty(unit.Model))
+                    {
+                        unit.Model = unit._rdlreportedmodel;
+                    }
+                    if (string.IsNullOrEmpty(unit.Gains))
+                    {
+                        Task.Run(() => unit.RequestRNetState());
+                    }
                 }
                 unit.ProcessRNetResponse(msg);
                 unit.NetStatus = "online";
@@ -327,7 +336,7 @@ namespace GarroTro
         private void Discovered(string name, string ip)
         {
             danteUnit unit;
-            if (danteUnits.TryGetValue(name, out unit))
+            if (danteUnits.TryGetValue(name, out unit) || (unit = UnitAt(ip)) != null)
             {
                 unit.IpAddress = ip;
             }
