@@ -69,6 +69,25 @@ namespace GarroTro
         }
 
         /// <summary>
+        /// Shows the topic in the open help window named HelpMe, restored and brought forward, or
+        /// else in a new one.
+        /// </summary>
+        public static void Open(MainWindow p, string topic)
+        {
+            HelpForm hForm = Application.Current.Windows.OfType<HelpForm>().Where(w => w.Name.Equals("HelpMe")).FirstOrDefault();
+            if (hForm == null)
+            {
+                new HelpForm(p, topic).Show();
+            }
+            else
+            {
+                hForm.Activate();
+                hForm.HelpTopic(topic);
+                hForm.WindowState = WindowState.Normal;
+            }
+        }
+
+        /// <summary>
         /// Shows one topic; an empty or missing topic, or stored text that is not Base64, shows a
         /// fixed "unavailable" message.
         /// </summary>

@@ -520,17 +520,7 @@ namespace GarroTro
 
         private void HelpMe(object sender, RoutedEventArgs e)
         {
-            HelpForm hForm = Application.Current.Windows.OfType<HelpForm>().Where(w => w.Name.Equals("HelpMe")).FirstOrDefault();
-            if (hForm == null)
-            {
-                new HelpForm(this, "Dashboard").Show();
-            }
-            else
-            {
-                hForm.Activate();
-                hForm.HelpTopic("Dashboard");
-                hForm.WindowState = WindowState.Normal;
-            }
+            HelpForm.Open(this, "Dashboard");
         }
     }
 }

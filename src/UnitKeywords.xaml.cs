@@ -57,18 +57,7 @@ namespace GarroTro
 
         private void getHelp(object sender, RoutedEventArgs e)
         {
-            HelpForm hForm = Application.Current.Windows.OfType<HelpForm>().Where(w => w.Name.Equals("HelpMe")).FirstOrDefault();
-            if (hForm == null)
-            {
-                HelpForm h = new HelpForm(null, "Tags");
-                h.Show();
-            }
-            else
-            {
-                hForm.Activate();
-                hForm.HelpTopic("Tags");
-                hForm.WindowState = WindowState.Normal;
-            }
+            HelpForm.Open(null, "Tags");
         }
 
     }
