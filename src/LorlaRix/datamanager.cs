@@ -552,6 +552,7 @@ namespace LorlaRix
                         command.Parameters.AddWithValue("@data", value);
                         command.ExecuteNonQuery();
                     }
+                    r.Close();
                     m_dbConnection.Close();
                     GC.Collect();
                     GC.WaitForPendingFinalizers();

@@ -40,9 +40,9 @@ namespace GarroTro.Tests
 
             Datamanager.Initialize("settings site");
             Datamanager.SaveSiteSetting("settings site", "UpdateDB", "NO");
-            Assert.Equal("NO", Datamanager.GetSiteSetting("settings site", "UpdateDB"));
             Datamanager.SaveSiteSetting("settings site", "updatedb", "YES");
             Assert.Equal("YES", Datamanager.GetSiteSetting("settings site", "UpdateDB"));
+            Assert.Equal("1", Datamanager.SiteSqlCommand2("settings site", "select count(*) from settings where name='UpdateDB'"));
             Assert.Equal("", Datamanager.GetSiteSetting("settings site", "Missing"));
         }
 
