@@ -130,7 +130,7 @@ namespace GarroTro
         {
             Microsoft.Win32.OpenFileDialog Dlg = new Microsoft.Win32.OpenFileDialog();
 
-            Dlg.DefaultExt = ".xlxs";
+            Dlg.DefaultExt = ".xlsx";
             Dlg.Filter = "Excel Files (*.xlsx)|*.xlsx";
 
             Nullable<bool> result = Dlg.ShowDialog();
@@ -150,7 +150,7 @@ namespace GarroTro
         {
             Microsoft.Win32.SaveFileDialog Dlg = new Microsoft.Win32.SaveFileDialog();
 
-            Dlg.DefaultExt = ".xlxs";
+            Dlg.DefaultExt = ".xlsx";
             Dlg.Filter = "Excel Files (*.xlsx)|*.xlsx";
 
             Nullable<bool> result = Dlg.ShowDialog();
@@ -202,12 +202,13 @@ namespace GarroTro
                     string presetString = "";
                     string validity = "";
 
-                    // Rows are addressed by number from 2 up to the count of Row elements, so the
-                    // data rows must be numbered contiguously from 1; with a gap, the
-                    // highest-numbered rows are never reached.
-                    for (uint r = 2; r <= rows.Count(); r++)
+                    // Rows are addressed by number from 2 up to the highest row number, and a
+                    // number with no Row element, a blank line, is skipped.
+                    for (uint r = 2; r <= rows.Max(x => x.RowIndex.Value); r++)
                     {
+                        if (!rows.Any(x => x.RowIndex == r)) continue;
                         hadgain = false;
+                        presetString = "";
                         string cellVal = GetCell(ws, "A", r);
                         presetName = cellVal;
                         cellVal = GetCell(ws, "B", r);
@@ -220,94 +221,113 @@ namespace GarroTro
                         }
                         catch (System.Exception se) { presetMac = ""; }
 
-                        // ic is declared once per row and is not reset per column, so a cell that
-                        // does not parse as an integer keeps the value of the column before it for
-                        // the range check.
-                        ushort ic = 0;
+                        // ic is set again for each column: the cell's number, 0 for an empty cell
+                        // and -1, which every range check refuses, for any other text.
+                        int ic = 0;
                         cellVal = GetCell(ws, "D", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out int num))
                         {
-                            // TryParse accepts negative numbers and numbers above 65535, but
-                            // Convert.ToUInt16 throws on them, and nothing inside this method
-                            // catches that.
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         // CheckGainsValues takes the value as written in the sheet (1 to 5),
-                        // before the minus one below.
-                        hadgain = hadgain || CheckGainsValues(r, ic);
-                        // Gains are stored zero-based, so a sheet value of 3 becomes "{G:0-2}";
-                        // SavePresets adds the one back on export.
-                        presetString = "{G:0-" + (ic - 1).ToString() + "}";
+                        // before the minus one below. An empty gain cell, a channel the model
+                        // lacks, adds no entry.
+                        if (cellVal != "")
+                        {
+                            hadgain = hadgain || CheckGainsValues(r, ic);
+                            // Gains are stored zero-based, so a sheet value of 3 becomes "{G:0-2}";
+                            // SavePresets adds the one back on export.
+                            presetString += "{G:0-" + (ic - 1).ToString() + "}";
+                        }
 
                         cellVal = GetCell(ws, "E", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
-                        hadgain = hadgain || CheckGainsValues(r, ic);
-                        presetString += "{G:1-" + (ic - 1).ToString() + "}";
+                        if (cellVal != "")
+                        {
+                            hadgain = hadgain || CheckGainsValues(r, ic);
+                            presetString += "{G:1-" + (ic - 1).ToString() + "}";
+                        }
 
                         cellVal = GetCell(ws, "F", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
-                        hadgain = hadgain || CheckGainsValues(r, ic);
-                        presetString += "{G:2-" + (ic - 1).ToString() + "}";
+                        if (cellVal != "")
+                        {
+                            hadgain = hadgain || CheckGainsValues(r, ic);
+                            presetString += "{G:2-" + (ic - 1).ToString() + "}";
+                        }
 
                         cellVal = GetCell(ws, "G", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
-                        hadgain = hadgain || CheckGainsValues(r, ic);
-                        presetString += "{G:3-" + (ic - 1).ToString() + "}";
+                        if (cellVal != "")
+                        {
+                            hadgain = hadgain || CheckGainsValues(r, ic);
+                            presetString += "{G:3-" + (ic - 1).ToString() + "}";
+                        }
 
                         // Only the gain flag is reset at the top of the row; the level, phantom
                         // and route flags are reset here and below, so each row is judged on its
                         // own values.
                         hadlevel = false;
                         cellVal = GetCell(ws, "H", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
                         hadlevel = hadlevel || CheckLevelsValues(r, ic);
                         // Levels are padded to two digits, so 7 is stored as "07". The raw cell
-                        // text is used, so a non-numeric cell still reaches the string.
+                        // text is used; a non-numeric cell fails the range check, so its row is
+                        // not saved.
                         presetString += "{L:0-" + cellVal.PadLeft(2, '0') + "}";
 
                         cellVal = GetCell(ws, "I", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
                         hadlevel = hadlevel || CheckLevelsValues(r, ic);
                         presetString += "{L:1-" + cellVal.PadLeft(2, '0') + "}";
 
                         cellVal = GetCell(ws, "J", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
                         hadlevel = hadlevel || CheckLevelsValues(r, ic);
                         presetString += "{L:2-" + cellVal.PadLeft(2, '0') + "}";
 
                         cellVal = GetCell(ws, "K", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
                         hadlevel = hadlevel || CheckLevelsValues(r, ic);
                         presetString += "{L:3-" + cellVal.PadLeft(2, '0') + "}";
 
                         bool hadphantom = false;
                         cellVal = GetCell(ws, "L", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadphantom = hadphantom || CheckPhantomValues(r, ic);
@@ -315,27 +335,30 @@ namespace GarroTro
                         presetString += "{P:0-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "M", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadphantom = hadphantom || CheckPhantomValues(r, ic);
                         presetString += "{P:1-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "N", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadphantom = hadphantom || CheckPhantomValues(r, ic);
                         presetString += "{P:2-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "O", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadphantom = hadphantom || CheckPhantomValues(r, ic);
@@ -344,9 +367,10 @@ namespace GarroTro
                         bool hadroutecontrol = false;
                         cellVal = GetCell(ws, "P", r);
                         Console.WriteLine("   cell value >>{0}<<", cellVal);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         // Route columns share the 0 or 1 rule of phantom power, so they reuse
@@ -357,63 +381,70 @@ namespace GarroTro
                         presetString += "{R:RLL-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "Q", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:RLR-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "R", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:RRL-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "S", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:RRR-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "T", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:MLL-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "U", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:MLR-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "V", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:MRL-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "W", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
@@ -431,16 +462,17 @@ namespace GarroTro
                         if (hadphantom)
                             validity += presetName + " Phantoms must be 0 or 1\r\n";
 
-                        // Every row is saved, including rows that failed a range check; the
-                        // validity text only reports them afterwards.
-                        LorlaRix.Datamanager.SavePreset(_caller._m.userfile, presetName, presetModel, presetMac, presetString);
+                        // A row that failed a range check is not saved; the validity text reports
+                        // it afterwards.
+                        if (!(hadgain || hadlevel || hadphantom || hadroutecontrol))
+                            LorlaRix.Datamanager.SavePreset(_caller._m.userfile, presetName, presetModel, presetMac, presetString);
                     }
 
-                    // When any row was flagged, the list is shown and the method returns before
-                    // LoadPresets, so the form is not refreshed and no completion message is
-                    // shown.
+                    // When any row was flagged, the form still shows the rows that were saved,
+                    // and the list is shown instead of the completion message.
                     if (!string.IsNullOrEmpty(validity))
                     {
+                        _caller.LoadPresets("");
                         MessageBox.Show(validity);
                         return;
                     }
@@ -488,11 +520,13 @@ namespace GarroTro
                     string presetString = "";
                     string validity = "";
 
-                    // As in ProcessImport, data rows must be numbered contiguously from 1 to be
-                    // reached.
-                    for (uint r = 2; r <= rows.Count(); r++)
+                    // As in ProcessImport, rows run to the highest row number and blank lines are
+                    // skipped.
+                    for (uint r = 2; r <= rows.Max(x => x.RowIndex.Value); r++)
                     {
+                        if (!rows.Any(x => x.RowIndex == r)) continue;
                         hadgain = false;
+                        presetString = "";
                         string cellVal = GetCell(ws, "A", r);
                         presetName = cellVal;
                         cellVal = GetCell(ws, "B", r);
@@ -505,109 +539,132 @@ namespace GarroTro
                         }
                         catch (System.Exception se) { presetMac = ""; }
 
-                        // ic carries over between columns, so an unparsable cell is range-checked
-                        // with the previous column's value.
-                        ushort ic = 0;
+                        // As in ProcessImport, ic is set again for each column.
+                        int ic = 0;
                         cellVal = GetCell(ws, "D", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out int num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
-                        hadgain = hadgain || CheckGainsValues(r, ic);
-                        // Gains are stored zero-based; a sheet value of 1 becomes "{G:0-0}".
-                        presetString = "{G:0-" + (ic - 1).ToString() + "}";
+                        if (cellVal != "")
+                        {
+                            hadgain = hadgain || CheckGainsValues(r, ic);
+                            // Gains are stored zero-based; a sheet value of 1 becomes "{G:0-0}".
+                            presetString += "{G:0-" + (ic - 1).ToString() + "}";
+                        }
 
                         cellVal = GetCell(ws, "E", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
-                        hadgain = hadgain || CheckGainsValues(r, ic);
-                        presetString += "{G:1-" + (ic - 1).ToString() + "}";
+                        if (cellVal != "")
+                        {
+                            hadgain = hadgain || CheckGainsValues(r, ic);
+                            presetString += "{G:1-" + (ic - 1).ToString() + "}";
+                        }
 
                         cellVal = GetCell(ws, "F", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
-                        hadgain = hadgain || CheckGainsValues(r, ic);
-                        presetString += "{G:2-" + (ic - 1).ToString() + "}";
+                        if (cellVal != "")
+                        {
+                            hadgain = hadgain || CheckGainsValues(r, ic);
+                            presetString += "{G:2-" + (ic - 1).ToString() + "}";
+                        }
 
                         cellVal = GetCell(ws, "G", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
-                        hadgain = hadgain || CheckGainsValues(r, ic);
-                        presetString += "{G:3-" + (ic - 1).ToString() + "}";
+                        if (cellVal != "")
+                        {
+                            hadgain = hadgain || CheckGainsValues(r, ic);
+                            presetString += "{G:3-" + (ic - 1).ToString() + "}";
+                        }
 
                         hadlevel = false;
                         cellVal = GetCell(ws, "H", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
                         hadlevel = hadlevel || CheckLevelsValues(r, ic);
                         presetString += "{L:0-" + cellVal.PadLeft(2, '0') + "}";
 
                         cellVal = GetCell(ws, "I", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
                         hadlevel = hadlevel || CheckLevelsValues(r, ic);
                         presetString += "{L:1-" + cellVal.PadLeft(2, '0') + "}";
 
                         cellVal = GetCell(ws, "J", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
                         hadlevel = hadlevel || CheckLevelsValues(r, ic);
                         presetString += "{L:2-" + cellVal.PadLeft(2, '0') + "}";
 
                         cellVal = GetCell(ws, "K", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
                         hadlevel = hadlevel || CheckLevelsValues(r, ic);
                         presetString += "{L:3-" + cellVal.PadLeft(2, '0') + "}";
 
                         bool hadphantom = false;
                         cellVal = GetCell(ws, "L", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadphantom = hadphantom || CheckPhantomValues(r, ic);
                         presetString += "{P:0-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "M", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadphantom = hadphantom || CheckPhantomValues(r, ic);
                         presetString += "{P:1-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "N", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadphantom = hadphantom || CheckPhantomValues(r, ic);
                         presetString += "{P:2-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "O", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadphantom = hadphantom || CheckPhantomValues(r, ic);
@@ -615,72 +672,80 @@ namespace GarroTro
 
                         bool hadroutecontrol = false;
                         cellVal = GetCell(ws, "P", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:RLL-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "Q", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:RLR-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "R", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:RRL-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "S", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:RRR-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "T", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:MLL-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "U", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:MLR-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "V", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
                         presetString += "{R:MRL-" + cellVal + "}";
 
                         cellVal = GetCell(ws, "W", r);
+                        ic = cellVal == "" ? 0 : -1;
                         if (Int32.TryParse(cellVal, out num))
                         {
-                            ic = Convert.ToUInt16(cellVal.ToString());
+                            ic = num;
                         }
 
                         hadroutecontrol = hadroutecontrol || CheckPhantomValues(r, ic);
@@ -698,12 +763,14 @@ namespace GarroTro
                         if (hadphantom)
                             validity += presetName + " Phantoms must be 0 or 1\r\n";
 
-                        // Rows are saved even when flagged; flagged rows are only reported.
-                        LorlaRix.Datamanager.SaveLibraryPreset(presetName, presetModel, presetMac, presetString);
+                        // Flagged rows are only reported, not saved.
+                        if (!(hadgain || hadlevel || hadphantom || hadroutecontrol))
+                            LorlaRix.Datamanager.SaveLibraryPreset(presetName, presetModel, presetMac, presetString);
                     }
 
                     if (!string.IsNullOrEmpty(validity))
                     {
+                        _caller.LoadLibrary("");
                         MessageBox.Show(validity);
                         return;
                     }
@@ -754,8 +821,9 @@ namespace GarroTro
 
                     string validity = "";
 
-                    for (uint r = 2; r <= rows.Count(); r++)
+                    for (uint r = 2; r <= rows.Max(x => x.RowIndex.Value); r++)
                     {
+                        if (!rows.Any(x => x.RowIndex == r)) continue;
                         name = GetCell(ws, "A", r);
                         mfr = GetCell(ws, "B", r);
                         model = GetCell(ws, "C", r);
@@ -966,6 +1034,11 @@ namespace GarroTro
                 if (cell.CellValue != null)
                 {
                     value = cell.CellValue.Text.ToString();
+                }
+                else if (cell.InlineString != null)
+                {
+                    // SavePresets writes the MAC as an inline string.
+                    value = cell.InlineString.InnerText;
                 }
 
                 return value;

@@ -647,8 +647,8 @@ namespace LorlaRix
         }
 
         /// <summary>
-        /// Upserts a device preset in a site database. The existence check matches the name with
-        /// LIKE. The update then matches the name exactly.
+        /// Upserts a device preset in a site database. The existence check and the update both
+        /// match the name exactly.
         /// </summary>
         public static void SavePreset(string filename, String name, string Model, string mac, String presetData)
         {
@@ -662,9 +662,9 @@ namespace LorlaRix
             using (m_dbConnection = new SQLiteConnection("Data Source=" + dir + filename + ";Version=3;"))
             {
                 m_dbConnection.Open();
-                SQLiteCommand c = new SQLiteCommand(@"select count(name) from rnetPresets where name like @name and unittype=@model", m_dbConnection);
-                // The name is matched as given, so saving "Vocal" does not count "Vocal 2". Any "%"
-                // or "_" inside the name still acts as a wildcard.
+                SQLiteCommand c = new SQLiteCommand(@"select count(name) from rnetPresets where name=@name and unittype=@model", m_dbConnection);
+                // The name is matched as given, so saving "vocal" counts neither "Vocal" nor
+                // "Vocal 2", and the update below finds the row that was counted.
                 c.Parameters.AddWithValue("@name", name);
                 c.Parameters.AddWithValue("@model", Model);
                 SQLiteDataReader r = c.ExecuteReader();
@@ -811,8 +811,8 @@ namespace LorlaRix
         }
 
         /// <summary>
-        /// Upserts a library preset in the configuration database, with the same LIKE count and
-        /// exact-update matching as SavePreset.
+        /// Upserts a library preset in the configuration database, with the same exact-name
+        /// count and update as SavePreset.
         /// </summary>
         public static void SaveLibraryPreset(String name, string Model, string mac, String presetData)
         {
@@ -823,7 +823,7 @@ namespace LorlaRix
             using (m_dbConnection = new SQLiteConnection("Data Source=" + dir + filename + ";Version=3;"))
             {
                 m_dbConnection.Open();
-                SQLiteCommand c = new SQLiteCommand(@"select count(name) from rnetPresets where name like @name and unittype=@model", m_dbConnection);
+                SQLiteCommand c = new SQLiteCommand(@"select count(name) from rnetPresets where name=@name and unittype=@model", m_dbConnection);
                 c.Parameters.AddWithValue("@name", name);
                 c.Parameters.AddWithValue("@model", Model);
                 SQLiteDataReader r = c.ExecuteReader();
@@ -998,6 +998,8 @@ namespace LorlaRix
             {
                 Console.WriteLine("Name: " + r["name"] + "\tScore: " + r["score"]);
             }
+            r.Close();
+            m_dbConnection.Close();
 
             Console.ReadKey();
         }
@@ -1440,8 +1442,8 @@ namespace LorlaRix
                 m_dbConnection.Open();
                 SQLiteCommand cmd2 = m_dbConnection.CreateCommand();
                 // isezdevice is declared NOT NULL, so it needs a default in order to be added to a
-                // table that already has rows.
-                command = "alter table units add column isezdevice integer not null default 'N';";
+                // table that already has rows; 0, not an RNet unit, is a number the readers parse.
+                command = "alter table units add column isezdevice integer not null default 0;";
                 cmd2.CommandText = command;
                 cmd2.ExecuteNonQuery();
                 m_dbConnection.Close();

@@ -56,6 +56,13 @@ namespace GarroTro.Tests
                 Assert.Equal("1", Datamanager.SiteSqlCommand2("columns site", "select count(*) from pragma_table_info('units') where name = '" + column + "'"));
             }
             Assert.Equal("1", Datamanager.SiteSqlCommand2("columns site", "select count(*) from pragma_table_info('rnetPresets') where name = 'macaddr'"));
+
+            // An older site file whose units table already has rows.
+            Datamanager.SiteSqlCommand("older site", "CREATE TABLE units (name VARCHAR(50), mfr VARCHAR(30), model VARCHAR(50), keywords VARCHAR(500), enableRNetPolling INTEGER)");
+            Datamanager.SiteSqlCommand("older site", "insert into units values ('amp-9', 'ELRIVEL', 'DD-RN31', '', 1)");
+            Datamanager.Initialize("older site");
+            Assert.False(Datamanager.GetUnits("older site")["AMP-9"].isEzDevice);
+            Assert.Equal("integer", Datamanager.SiteSqlCommand2("older site", "select typeof(isezdevice) from units"));
         }
 
         [Fact]
@@ -89,17 +96,22 @@ namespace GarroTro.Tests
         }
 
         [Fact]
-        public void SavingANameThatPrefixesAnotherPresetSavesIt()
+        public void SavingANameThatPrefixesOrDiffersInCaseFromAnotherPresetSavesIt()
         {
             Datamanager.Initialize("prefix site");
             Datamanager.SavePreset("prefix site", "Vocal 2", "DD-RN31", "", "{G:0-4}");
             Datamanager.SavePreset("prefix site", "Vocal", "DD-RN31", "", "{G:0-1}");
             Assert.Equal("{G:0-1}", Datamanager.GetPreset("prefix site", "Vocal", "DD-RN31"));
             Assert.Equal("{G:0-4}", Datamanager.GetPreset("prefix site", "Vocal 2", "DD-RN31"));
+            Datamanager.SavePreset("prefix site", "vocal", "DD-RN31", "", "{G:0-3}");
+            Assert.Equal("{G:0-3}", Datamanager.GetPreset("prefix site", "vocal", "DD-RN31"));
+            Assert.Equal("{G:0-1}", Datamanager.GetPreset("prefix site", "Vocal", "DD-RN31"));
 
             Datamanager.SaveLibraryPreset("Drums 2", "DD-RN66", "", "{G:0-4}");
             Datamanager.SaveLibraryPreset("Drums", "DD-RN66", "", "{G:0-1}");
             Assert.Equal("{G:0-1}", Datamanager.GetLibraryPreset("Drums", "DD-RN66"));
+            Datamanager.SaveLibraryPreset("drums", "DD-RN66", "", "{G:0-2}");
+            Assert.Equal("{G:0-2}", Datamanager.GetLibraryPreset("drums", "DD-RN66"));
         }
 
         [Fact]
