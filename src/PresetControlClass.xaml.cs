@@ -14,9 +14,10 @@ namespace GarroTro
         public ModelFilter(string model, bool ch)
         {
             InitializeComponent();
-            // Hyphens are replaced because a WPF element Name cannot hold them; Content keeps the
-            // model as given.
-            ModelSelect.Name = model.Replace('-', '_');
+            // A WPF element Name holds only letters, digits and underscores and cannot start with
+            // a digit, so every other character becomes '_' behind a leading '_'; Content keeps
+            // the model as given.
+            ModelSelect.Name = "_" + System.Text.RegularExpressions.Regex.Replace(model, "[^A-Za-z0-9_]", "_");
             ModelSelect.Content = model;
             ModelSelect.IsChecked = ch;
 

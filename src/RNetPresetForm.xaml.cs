@@ -78,8 +78,9 @@ namespace GarroTro
             {
                 presetList.Children.Remove(c);
             }
-            // Any model containing "all" in any case, such as "All models", means no filter.
-            if (model.ToLower().Contains("all")) { model = ""; }
+            // The word "all", in any case, means no filter; a model whose name only contains
+            // those letters keeps its filter.
+            if (model.ToLower() == "all") { model = ""; }
             bool foundSomething = false;
 
             Console.WriteLine("collecting presets from {0}", _m.userfile);
@@ -109,7 +110,7 @@ namespace GarroTro
             {
                 libraryList.Children.Remove(c);
             }
-            if (model.ToLower().Contains("all")) { model = ""; }
+            if (model.ToLower() == "all") { model = ""; }
             bool foundSomething = false;
 
             var presets = LorlaRix.Datamanager.LibraryPresets(model);

@@ -60,7 +60,11 @@ namespace GarroTro
                     // KeyUp runs after the character is inserted, so the typed sign is stripped
                     // before parsing.
                     localsetting = localsetting.Replace("+", "");
-                    this.userSetting.Text = (Convert.ToDouble(localsetting) - 1).ToString();
+                    // Text that is not a number is left as it is, for the check below to report.
+                    if (Double.TryParse(localsetting, out localval))
+                    {
+                        this.userSetting.Text = (localval - 1).ToString();
+                    }
                     this.userSetting.Focus();
                     this.userSetting.Select(localsetting.Length, 0);
                 }
@@ -70,7 +74,10 @@ namespace GarroTro
                     Console.WriteLine("Handling minus key");
                     localsetting = this.userSetting.Text;
                     localsetting = localsetting.Replace("-", "");
-                    this.userSetting.Text = (Convert.ToDouble(localsetting) + 1).ToString();
+                    if (Double.TryParse(localsetting, out localval))
+                    {
+                        this.userSetting.Text = (localval + 1).ToString();
+                    }
      
                     this.userSetting.Focus();
                     this.userSetting.Select(localsetting.Length, 0);

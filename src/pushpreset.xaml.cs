@@ -134,7 +134,8 @@ namespace GarroTro
 
         /// <summary>
         /// Starts one background task per listed unit and returns at once; the tasks are not
-        /// awaited, so the try block only sees errors raised while starting them.
+        /// awaited, so the try block only sees errors raised while starting them, and each task
+        /// reports its own failure in its unit's status.
         /// </summary>
         private void Push()
         {
@@ -191,10 +192,20 @@ namespace GarroTro
             }
             ));
 
-            // Unselected units are skipped and keep their status text unchanged.
+            // Unselected units are skipped and keep their status text unchanged. A send that
+            // throws shows Failed instead of Done.
+            string status = "Done";
             if (isSelected)
             {
-                ps.SendPreset(_p.presetString);
+                try
+                {
+                    ps.SendPreset(_p.presetString);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.ToString());
+                    status = "Failed";
+                }
             }
 
             ms.Invoke(new Action(() =>
@@ -202,7 +213,7 @@ namespace GarroTro
                 Console.WriteLine("Processing {0}", m.unitName);
                 if (isSelected)
                 {
-                    m.SetStatus("Done");
+                    m.SetStatus(status);
 
                 }
             }

@@ -122,7 +122,7 @@ namespace GarroTro
             // Removes every stored unit for the site; when it is the open site, in-memory units
             // and their tabs are cleared as well so nothing stale remains.
             Datamanager.SiteSqlCommand(sName.Content.ToString(), "delete from units");
-            unitCount.Content = "0";
+            unitCount.Content = "0 Units";
 
             if(sName.Content.ToString()==_p._m.userfile)
             {

@@ -214,15 +214,17 @@ namespace GalnoTor
             {
                 try
                 {
-                    UdpClient client = new UdpClient();
-                    Byte[] sendBuff;
+                    using (UdpClient client = new UdpClient())
+                    {
+                        Byte[] sendBuff;
 
-                    // RNet commands go out as plain Windows-1252 text in a UDP datagram to port
-                    // 18700.
-                    sendBuff = Encoding.GetEncoding("Windows-1252").GetBytes(message);
+                        // RNet commands go out as plain Windows-1252 text in a UDP datagram to
+                        // port 18700.
+                        sendBuff = Encoding.GetEncoding("Windows-1252").GetBytes(message);
 
 
-                    client.Send(sendBuff, sendBuff.Length, new IPEndPoint(IPAddress.Parse(this.IpAddress), 18700));
+                        client.Send(sendBuff, sendBuff.Length, new IPEndPoint(IPAddress.Parse(this.IpAddress), 18700));
+                    }
                 }
                 catch(Exception e)
                 {
@@ -333,10 +335,11 @@ namespace GalnoTor
        int i = 0; //gain string Index
        while(!done)
        {
-        // The loop ends once the index lands on the final character, which is the trailing space.
+        // The loop ends once the index reaches the final character, which is the trailing space,
+        // or at once when no gain reply has arrived and the string is empty.
         // Each pass reads "C", then the channel digit, then the value digit. "C13C25 " becomes
         // {G:0-2}{G:1-4}, with both channel and value lowered by one.
-        if(i==gainstringchars.Length-1) {done=true;}
+        if(i>=gainstringchars.Length-1) {done=true;}
         else
         {
             preset p = new preset();
@@ -831,8 +834,10 @@ namespace GalnoTor
                 {
                 try
                 {
-                    UdpClient client = new UdpClient();
-                    client.Send(refreshPacket2, refreshPacket2.Length, new IPEndPoint(IPAddress.Parse(this.IpAddress), 8700));
+                    using (UdpClient client = new UdpClient())
+                    {
+                        client.Send(refreshPacket2, refreshPacket2.Length, new IPEndPoint(IPAddress.Parse(this.IpAddress), 8700));
+                    }
                 }
                 catch (Exception e)
                 {
