@@ -23,7 +23,7 @@ namespace GarroTro {
    /// Interaction logic for DanteEdit.xaml
    /// </summary>
    public partial class danteEdit : MetroWindow {
-      public class UdpStatem {
+      public class UdpState {
          public UdpClient u;
          public System.Net.IPEndPoint e;
       }

@@ -51,7 +51,7 @@ namespace GarroTro
         /// </summary>
         public void updateControlDisplay(danteUnit d)
         {
-            foreach(UserControl1 u in AddList.Children)
+            foreach(DeviceControl u in AddList.Children)
             {
                 if(u.address.Content.ToString() == d.IpAddress)
                 {
@@ -116,14 +116,14 @@ namespace GarroTro
             nothingtoseehere.Visibility = Visibility.Hidden;
             sendToIp(i);
             IPAddress.Text = "";
-            UserControl1 k = new UserControl1(_m);
+            DeviceControl k = new DeviceControl(_m);
             k.address.Content = i;
             k.name.Content = "Not Found";
             // Background and foreground get the same brush, so the "Not Found" text is not visible
             // until a device fills the row.
             k.name.Background = (Brush)(new BrushConverter()).ConvertFromString(this.FindResource("LogoBlue").ToString());
             k.name.Foreground = (Brush)(new BrushConverter()).ConvertFromString(this.FindResource("LogoBlue").ToString());
-            foreach (UserControl1 u in AddList.Children)
+            foreach (DeviceControl u in AddList.Children)
             {
                 if (u.address.Content.ToString() == i)
                 {

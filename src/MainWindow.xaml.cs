@@ -401,9 +401,9 @@ namespace GarroTro
             return d.Name.Replace('-', '_').ToUpper();
         }
 
-        private UserControl1 TileOf(danteUnit d)
+        private DeviceControl TileOf(danteUnit d)
         {
-            return device_tabPanel.Children.OfType<UserControl1>().FirstOrDefault(t => t.Name == TileName(d));
+            return device_tabPanel.Children.OfType<DeviceControl>().FirstOrDefault(t => t.Name == TileName(d));
         }
 
         /// <summary>
@@ -411,10 +411,10 @@ namespace GarroTro
         /// </summary>
         public void updateDisplay(danteUnit d, EventArgs e)
         {
-            UserControl1 tile = TileOf(d);
+            DeviceControl tile = TileOf(d);
             if (tile == null)
             {
-                tile = new UserControl1(this) { Name = TileName(d) };
+                tile = new DeviceControl(this) { Name = TileName(d) };
                 device_tabPanel.Children.Add(tile);
             }
             tile.name.Content = d.DeviceName();
@@ -434,7 +434,7 @@ namespace GarroTro
         /// <summary>
         /// The status colours of PresetPush.SetDeviceBackground, on the tile's name.
         /// </summary>
-        public void SetDeviceBackground(UserControl1 child, danteUnit d)
+        public void SetDeviceBackground(DeviceControl child, danteUnit d)
         {
             string back = "Grey1";
             string fore = "LogoBlue";
@@ -499,7 +499,7 @@ namespace GarroTro
             {
                 foreach (danteUnit d in danteUnits.Values)
                 {
-                    UserControl1 tile = TileOf(d);
+                    DeviceControl tile = TileOf(d);
                     if (tile != null)
                     {
                         tile.Visibility = Shows(d) ? Visibility.Visible : Visibility.Collapsed;

@@ -101,8 +101,8 @@ namespace GarroTro
             nics = NetworkInterface.GetAllNetworkInterfaces();
             int i = 0;
             int ListboxSelection = -1;
-            string m = Datamanager.GetSystemSetting("DefaultNic");
-            string j = "";
+            string savedNic = Datamanager.GetSystemSetting("DefaultNic");
+            string ipv4 = "";
 
             foreach (NetworkInterface _thisNic in nics)
             {
@@ -110,25 +110,25 @@ namespace GarroTro
                 {
                     // The saved name is trimmed but the adapter name is not, so stray spaces in
                     // the stored value still match.
-                    if (_thisNic.Name == m.Trim())
+                    if (_thisNic.Name == savedNic.Trim())
                     {
                         // Counts only listed adapters, so this is an index into the rows added
                         // here rather than into nics.
                         ListboxSelection = i;
                     }
 
-                    j = "";
+                    ipv4 = "";
                     foreach (UnicastIPAddressInformation ip in _thisNic.GetIPProperties().UnicastAddresses)
                     {
                         if (ip.Address.AddressFamily == AddressFamily.InterNetwork)
                         {
-                            j = ip.Address.ToString();
+                            ipv4 = ip.Address.ToString();
                         }
                     }
                     NicRowItem t = new NicRowItem();
                     t.NicName.Content = _thisNic.Name;
                     t.NicState.Content = _thisNic.OperationalStatus;
-                    t.NicIP.Content = j;
+                    t.NicIP.Content = ipv4;
 
                     // Any status other than Up (Down, Dormant, Unknown and so on) shows the down
                     // marker.

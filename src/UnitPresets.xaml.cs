@@ -28,7 +28,7 @@ namespace GarroTro
         /// <summary>
         /// Pairs a UDP client with the endpoint it talks to.
         /// </summary>
-        public class UdpStatem
+        public class UdpState
         {
             public UdpClient u;
             public IPEndPoint e;

@@ -16,11 +16,11 @@ namespace GarroTro
     /// <summary>
     /// Interaction logic for devicecontrol.xaml
     /// </summary>
-    public partial class UserControl1 : UserControl
+    public partial class DeviceControl : UserControl
     {
         public MainWindow _m;
        
-        public UserControl1(MainWindow m)
+        public DeviceControl(MainWindow m)
         {
             InitializeComponent();
             this._m = m;
@@ -195,12 +195,12 @@ namespace GarroTro
                 if (this.Name.ToUpper() == du.Name.Replace('-', '_').ToUpper())
                 {
                     Console.WriteLine("open this guy {0}", this.Name);
-                    var foooo = Application.Current.Windows.OfType<danteEdit>();
+                    var openWindows = Application.Current.Windows.OfType<danteEdit>();
                     bool open = true;
                     // An existing editor for this unit is restored and focused, so each unit has
                     // at most one danteEdit window. The same pattern is used for presets and
                     // keywords.
-                    foreach (Window f in foooo)
+                    foreach (Window f in openWindows)
                     {
                         if (f.Name.ToUpper() == du.Name.Replace('-', '_').ToUpper())
                         {
@@ -237,9 +237,9 @@ namespace GarroTro
                     }
                     else
                     {
-                        var foooo = System.Windows.Forms.Application.OpenForms;
+                        var openForms = System.Windows.Forms.Application.OpenForms;
                         bool open = true;
-                        foreach (System.Windows.Forms.Form f in foooo)
+                        foreach (System.Windows.Forms.Form f in openForms)
                         {
                             Console.WriteLine("  checking form {0}", f.Name);
                             // Forms are matched by their full type name as a string, then by the
@@ -310,9 +310,9 @@ namespace GarroTro
                 if(this.Name.ToUpper() == du.Name.Replace('-', '_').ToUpper())
                 {
                     Console.WriteLine("open this guy {0}", this.Name);
-                    var foooo = Application.Current.Windows.OfType<UnitPresets>();
+                    var openWindows = Application.Current.Windows.OfType<UnitPresets>();
                     bool open = true;
-                    foreach (Window f in foooo)
+                    foreach (Window f in openWindows)
                     {
                         if (f.Name.ToUpper() == du.Name.Replace('-', '_').ToUpper())
                         {
@@ -357,9 +357,9 @@ namespace GarroTro
         }
         private void UpdateUI(danteUnit d)
         {
-            // The cast assumes every child of device_tabPanel is a UserControl1. Any other child
+            // The cast assumes every child of device_tabPanel is a DeviceControl. Any other child
             // type throws InvalidCastException.
-            foreach(UserControl1 u in this._m.device_tabPanel.Children)
+            foreach(DeviceControl u in this._m.device_tabPanel.Children)
             {
                 if (u.Name.ToUpper() == d.Name.ToUpper().Replace('-','_'))
                 {
@@ -376,9 +376,9 @@ namespace GarroTro
                 if (this.Name.ToUpper() == du.Name.Replace('-', '_').ToUpper())
                 {
                     Console.WriteLine("open this guy {0}", this.Name);
-                    var foooo = Application.Current.Windows.OfType<UnitKeywords>();
+                    var openWindows = Application.Current.Windows.OfType<UnitKeywords>();
                     bool open = true;
-                    foreach (Window f in foooo)
+                    foreach (Window f in openWindows)
                     {
                         if (f.Name.ToUpper() == du.Name.Replace('-', '_').ToUpper())
                         {

@@ -153,7 +153,7 @@ namespace GarroTro
                     Task t = Task.Run(() =>
                     {
                         Console.WriteLine("loop");
-                        updateThingy(ms);
+                        PushToUnit(ms);
 
                     });
                 }
@@ -175,7 +175,7 @@ namespace GarroTro
         /// Runs on a worker thread: checkbox state and status text are read and set through the
         /// control's Dispatcher, while the slow device load runs off the UI thread.
         /// </summary>
-        public void updateThingy(PresetModelSelect m)
+        public void PushToUnit(PresetModelSelect m)
         {
             bool isSelected = false;
             PresetModelSelect ps = m as PresetModelSelect;
