@@ -120,7 +120,7 @@ namespace GarroTro {
                receiver.Routed.Visibility = Visibility.Visible;
                receiver.Router.Content = rx.Value.ToUpper();
                Console.WriteLine($"Mapped unit = {rx.Value.Split('@')[1]}");
-               danteUnit unit = new danteUnit() ;
+               danteUnit unit;
                if (_m.danteUnits.TryGetValue(rx.Value.Split('@')[1].ToUpper(), out unit)) {
                   // The row shows red when the source unit is unknown or its NetStatus is "error",
                   // and green otherwise. Unrouted rows show neither mark.
@@ -265,7 +265,7 @@ namespace GarroTro {
       private void dantePollTask_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e) {
          // The interval is 10 s, giving 10000 ms between receiver requests. This loop never ends
          // on its own and has no cancellation check.
-         int msec = Convert.ToUInt16("10") * 1000;
+         int msec = 10 * 1000;
          _ = new mdnsListener("239.254.50.0", 9000, true, this._m.defaultNic);
          while (true) {
             ThisUnit.RequestRecievers();

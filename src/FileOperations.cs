@@ -121,7 +121,7 @@ namespace GarroTro
                 catch (Exception sr)
                 {
                     Console.WriteLine(sr.ToString());
-                    MessageBox.Show(sr.Message.ToString());
+                    MessageBox.Show(sr.Message);
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace GarroTro
 
                         try
                         {
-                            cellVal = GetCell(ws, "C", r).ToString();
+                            cellVal = GetCell(ws, "C", r);
                             presetMac = cellVal;
                         }
                         catch (System.Exception se) { presetMac = ""; }
@@ -534,7 +534,7 @@ namespace GarroTro
 
                         try
                         {
-                            cellVal = GetCell(ws, "C", r).ToString();
+                            cellVal = GetCell(ws, "C", r);
                             presetMac = cellVal;
                         }
                         catch (System.Exception se) { presetMac = ""; }
@@ -952,7 +952,7 @@ namespace GarroTro
             }
             catch (Exception ef)
             {
-                MessageBox.Show(ef.Message.ToString());
+                MessageBox.Show(ef.Message);
                 Console.WriteLine("export ss build " + ef.ToString());
                 return false;
 
@@ -1028,7 +1028,7 @@ namespace GarroTro
                 if (cell.DataType != null && cell.DataType == CellValues.SharedString)
                 {
                     int stringIndex = Int32.Parse(cell.CellValue.Text);
-                    value = sst.ChildElements[Int32.Parse(cell.CellValue.Text)].InnerText;
+                    value = sst.ChildElements[stringIndex].InnerText;
                 }
                 else
                 if (cell.CellValue != null)
@@ -1846,7 +1846,7 @@ namespace GarroTro
                 int modulo = (dividend - 1) % 26;
                 columnName =
                     Convert.ToChar(65 + modulo).ToString() + columnName;
-                dividend = (int)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
             return columnName;
         }

@@ -87,7 +87,7 @@ namespace GarroTro
             catch (Exception _e)
             {
                 Console.WriteLine("Settings->LoadSites(): " + _e.ToString());
-                MessageBox.Show(_e.Message.ToString()); ;
+                MessageBox.Show(_e.Message);
             }
 
         }
@@ -324,7 +324,7 @@ namespace GarroTro
             foreach (System.Windows.Forms.Form f in fc)
             {
                 System.Console.WriteLine("  checking form {0}", f.Name);
-                if (f.GetType().ToString() == "ELRIVEL_Net_Controller.Form1" && (f as ELRIVEL_Net_Controller.Form1).Name.ToUpper() == "BLANKFORM1")
+                if (f.GetType().ToString() == "ELRIVEL_Net_Controller.Form1" && f.Name.ToUpper() == "BLANKFORM1")
                 {
                     f.Show();
                     f.WindowState = System.Windows.Forms.FormWindowState.Normal;

@@ -119,7 +119,7 @@ namespace GarroTro
         /// </summary>
         private void dantePollTask_DoWork(object sender, DoWorkEventArgs e)
         {
-            ushort sendSeconds = System.Convert.ToUInt16("10");
+            ushort sendSeconds = 10;
             int sendMilliSeconds = sendSeconds * 1000;
 
 

@@ -180,7 +180,7 @@ namespace GarroTro
                         danteUnit du;
                         // TryRemove returns false if another thread already took the entry. In
                         // that case the step is skipped quietly.
-                        if (_m.danteUnits.TryRemove(entry.Key.ToString(), out du))
+                        if (_m.danteUnits.TryRemove(entry.Key, out du))
                         {
                             Console.WriteLine("         DELETE removed {0} from collection", entry.Key);
                         }
@@ -247,7 +247,7 @@ namespace GarroTro
                             // instead of opening a second window.
                             if (f.GetType().ToString() == "ELRIVEL_Net_Controller.Form1")
                             {
-                                if (((f as ELRIVEL_Net_Controller.Form1)).Name.ToUpper() == du.Name.Replace('-', '_').ToUpper())
+                                if (f.Name.ToUpper() == du.Name.Replace('-', '_').ToUpper())
                                 {
                                     f.Show();
                                     f.WindowState = System.Windows.Forms.FormWindowState.Normal;
@@ -352,7 +352,7 @@ namespace GarroTro
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(ex.Message.ToString());
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
         private void UpdateUI(danteUnit d)

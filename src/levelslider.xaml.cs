@@ -103,7 +103,7 @@ namespace GarroTro
                         val = 00;
                     }
 
-                    slValue.Value = Convert.ToDouble(val);
+                    slValue.Value = val;
  
                 }
                 else

@@ -85,7 +85,7 @@ namespace GarroTro
 
             if (top != null)
             {
-                (top as WrapPanel).Children.Remove(this);
+                top.Children.Remove(this);
             }
         }
 

@@ -178,7 +178,6 @@ namespace GarroTro
         public void PushToUnit(PresetModelSelect m)
         {
             bool isSelected = false;
-            PresetModelSelect ps = m as PresetModelSelect;
             Dispatcher ms = m.Dispatcher;
 
             ms.Invoke(new Action(() =>
@@ -199,7 +198,7 @@ namespace GarroTro
             {
                 try
                 {
-                    ps.SendPreset(_p.presetString);
+                    m.SendPreset(_p.presetString);
                 }
                 catch (Exception ex)
                 {

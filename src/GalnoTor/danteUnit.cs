@@ -998,14 +998,11 @@ namespace GalnoTor
                     UserSetName = danteGetString(44, message);
                     break;
                 case 0x2000:
-                    List<string> transmitters = new List<string>();
-                    transmitters = danteGetTransmitters(60, message);         
-                    this.transmitters = transmitters;
+                    this.transmitters = danteGetTransmitters(60, message);
                 break;
 
                 case 0x3000:
-                Dictionary<string, string> oldR = new Dictionary<string, string>();
-                oldR = receivers;
+                Dictionary<string, string> oldR = receivers;
                 receivers = danteGetReceivers(message);
   
                 if(oldR!=receivers)
@@ -1044,11 +1041,9 @@ private void parseMulticastResponse(byte[] message)
                     Console.WriteLine("Model Found {0}", model);
                     Model = model;
 
-                    model = danteGetString(32, message);
-                    mfr = model;
+                    mfr = danteGetString(32, message);
 
-                    model = danteGetString(76, message);
-                    mfr2 = model;
+                    mfr2 = danteGetString(76, message);
 
                     OnDeviceUpdated(EventArgs.Empty, this);  
                     Console.WriteLine("device update triggered mfr/model");
@@ -1075,7 +1070,7 @@ private void parseMulticastResponse(byte[] message)
             if(pos < 0 || pos >= message.Length || message[pos] == 0x00) {done = true;}
             else
             {
-                sb.Append(Convert.ToChar( message[pos]).ToString());
+                sb.Append((char)message[pos]);
                 pos++;
             }
         }
@@ -1090,14 +1085,14 @@ private void parseMulticastResponse(byte[] message)
     {
         Dictionary<string, string> receivers = new Dictionary<string, string>();
         if(message.Length <= 10) { return receivers; }
-        int rcount = Convert.ToUInt16(message[10]);
+        int rcount = message[10];
             for(int i = 0; i < rcount; i++)
             {
                 if((20 * i) + 23 >= message.Length) { break; }
                 string rname = "";
-                int txchanpos = Convert.ToUInt16(message[(20 * i) + 23]);
-                int txnamepos = Convert.ToUInt16(message[(20 * i) + 19]);
-                int rchanpos = Convert.ToUInt16(message[(20 * i) + 21]);
+                int txchanpos = message[(20 * i) + 23];
+                int txnamepos = message[(20 * i) + 19];
+                int rchanpos = message[(20 * i) + 21];
 
                 string rchanname = danteGetString(txchanpos, message);
                 if(txnamepos != 0)
@@ -1137,7 +1132,7 @@ private void parseMulticastResponse(byte[] message)
                 }
                 else
                 {
-                    sb.Append(Convert.ToChar( message[pos]).ToString());
+                    sb.Append((char)message[pos]);
                     pos++;
                 }        
             }
@@ -1168,8 +1163,7 @@ private void parseMulticastResponse(byte[] message)
         /// </summary>
         public  void SaveState()
         {
-            string newState = this.StateToPreset();
-            this._deviceundostate = newState;
+            this._deviceundostate = this.StateToPreset();
             Console.WriteLine("_deviceundostate:{0}", _deviceundostate);
             
         }

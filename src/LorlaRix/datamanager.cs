@@ -532,7 +532,7 @@ namespace LorlaRix
                     Console.WriteLine("Updating setting {0} to {1} in {2}", name, value, filename);
                     SQLiteCommand c = new SQLiteCommand(@"select count(name) from settings where name = @name collate nocase", m_dbConnection);
                     c.Parameters.AddWithValue("@name", name);
-                    SQLiteDataReader r = (SQLiteDataReader)c.ExecuteReader();
+                    SQLiteDataReader r = c.ExecuteReader();
                     // A count query always returns exactly one row, so a single Read is enough
                     // here.
                     r.Read();
